@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+using BrataLio.Merge.Client.Data.Menu;
+
+namespace BrataLio.Merge.Client.Data.Layout
+{
+    public class TileGrid
+    {
+        [XmlAttribute("Rows")]
+        public int Rows { get; set; }
+        [XmlAttribute("Columns")]
+        public int Columns { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrataLio.Xbox.ServiceAccess.Analytics {
+    /// <summary>
+    /// Scope for an analytics custom variable.
+    /// </summary>
+    public enum CustomVariableScope
+    {
+        None,
+        Visitor,
+        Session,
+        Hit }
+}

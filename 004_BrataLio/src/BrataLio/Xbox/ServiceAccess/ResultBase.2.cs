@@ -1,0 +1,5 @@
+using BrataLio.Xbox.ServiceAccess.Helpers;
+
+namespace BrataLio.Xbox.ServiceAccess
+{
+}
