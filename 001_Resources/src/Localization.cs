@@ -479,6 +479,14 @@ namespace Resources
         }
 
         /// <summary>
+        /// Gets the console's current language setting, for example 1 for English.
+        /// </summary>
+        public static int GetConsoleLanguage()
+        {
+            return (int)RuntimeHelpers.GetLanguage();
+        }
+
+        /// <summary>
         /// Helper method to get the SAP culture name to use for
         /// retrieving resources based on the supported languages list.
         /// </summary>

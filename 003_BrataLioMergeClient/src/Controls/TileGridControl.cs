@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using BrataLio.Merge.Client.Internal;
 using BrataLio.Merge.Client.ViewModel;
 

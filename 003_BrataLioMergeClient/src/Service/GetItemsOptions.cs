@@ -5,7 +5,6 @@ using BrataLio.Xbox;
 using BrataLio.Xbox.ServiceAccess;
 using BrataLio.Merge.Client.Data;
 using BrataLio.Merge.Client.Data.Responses;
-using BrataLio.Merge.Client.Data.Messages;
 using System.Text;
 using System.Windows;
 using System.Runtime.Serialization.Json;

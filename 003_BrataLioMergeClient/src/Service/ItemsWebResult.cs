@@ -7,7 +7,6 @@ using BrataLio.Xbox;
 using BrataLio.Xbox.ServiceAccess;
 using BrataLio.Merge.Client.Data.Responses;
 using BrataLio.Merge.Client.Data;
-using BrataLio.Merge.Client.Data.Menu;
 using BrataLio.Merge.Client.Data.Layout;
 
 namespace BrataLio.Merge.Client.Service

@@ -2,6 +2,7 @@ using BrataLio.Merge.Client.Data;
 using BrataLio.Merge.Client.Data.Layout;
 using BrataLio.Merge.Client.Data.Responses;
 using BrataLio.Merge.Client.Service;
+using BrataLio.Merge.Client.ViewModel.BrataLio.Merge.Client.Internal;
 using BrataLio.Xbox.ServiceAccess;
 using System;
 using System.Collections.ObjectModel;
@@ -178,7 +179,7 @@ namespace BrataLio.Merge.Client.ViewModel
         {
             get
             {
-                return _changeSortCommand ?? (_changeSortCommand = new Internal.RelayCommand(() =>
+                return _changeSortCommand ?? (_changeSortCommand = new RelayCommand(() =>
                     {
                         if (LayoutFactory.OnLongListOption == null)
                         {
@@ -195,7 +196,7 @@ namespace BrataLio.Merge.Client.ViewModel
         {
             get
             {
-                return _changeFilterCommand ?? (_changeFilterCommand = new Internal.RelayCommand(() =>
+                return _changeFilterCommand ?? (_changeFilterCommand = new RelayCommand(() =>
                     {
                         if (LayoutFactory.OnLongListOption == null)
                         {

@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using BrataLio.Merge.Client.Data;
 using BrataLio.Merge.Client.Data.Layout;
-using BrataLio.Merge.Client.Data.Layout.ContentData;
 
 namespace BrataLio.Merge.Client.ViewModel
 {

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using BrataLio.Merge.Client.Data.Menu;
 
 namespace BrataLio.Merge.Client.Data.Layout
 {

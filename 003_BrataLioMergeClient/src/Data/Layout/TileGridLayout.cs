@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using BrataLio.Merge.Client.Data.Layout.ContentData;
 
 namespace BrataLio.Merge.Client.Data.Layout
 {

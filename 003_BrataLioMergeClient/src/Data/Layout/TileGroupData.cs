@@ -1,4 +1,3 @@
-using BrataLio.Merge.Client.Data.Layout.ContentData;
 
 namespace BrataLio.Merge.Client.Data.Layout
 {

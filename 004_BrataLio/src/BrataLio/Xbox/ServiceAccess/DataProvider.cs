@@ -1,6 +1,4 @@
 using System;
-using Microsoft.Xbox.Tracing;
-using BrataLio.Compatibility;
 
 namespace BrataLio.Xbox.ServiceAccess
 {

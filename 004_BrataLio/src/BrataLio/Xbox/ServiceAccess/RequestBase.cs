@@ -45,6 +45,8 @@ namespace BrataLio.Xbox.ServiceAccess
         int AutoRetryCount { get; set; }
         TimeSpan? Timeout { get; set; }
     }
+    public interface IWebRequest : IRequestBase { }
+
     /// <summary>
     /// Used by the user retry prompt. Cancel raises the failed result to the caller.
     /// </summary>

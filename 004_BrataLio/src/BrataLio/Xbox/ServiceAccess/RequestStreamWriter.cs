@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Web;
 using BrataLio.Xbox.ServiceAccess.Helpers;
 
 namespace BrataLio.Xbox.ServiceAccess

@@ -5,6 +5,7 @@ using System.Net;
 using System.Text;
 using System.Windows;
 using Microsoft.Xbox.Controls;
+using Resources;
 
 namespace BrataLio.Xbox.ServiceAccess.Analytics
 {
