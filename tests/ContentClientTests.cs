@@ -19,18 +19,18 @@ namespace Backend.Tests
     static class Content
     {
         private static ContentServer _server;
-        private static string _url;
+        public static string Url;
 
         public static ContentServer Start()
         {
             if (_server == null)
             {
                 int port = App.FreePort();
-                _url = "http://127.0.0.1:" + port + "/";
+                Url = "http://127.0.0.1:" + port + "/";
                 _server = new ContentServer(port);
                 _server.Start();
             }
-            MergeServiceRequests.Initialize(_url);
+            MergeServiceRequests.Initialize(Url);
             LayoutFactory.CreateDataTile = item => new DataTileBase { Data = item.ItemData };
             LayoutFactory.CreateCommandTile = null;
             LayoutFactory.CreateCustomLayout = null;
@@ -188,6 +188,52 @@ namespace Backend.Tests
 
             LayoutFactory.OnTileCommand = null;
             Assert.Throws<InvalidOperationException>(() => ((CommandTileContent)grid.Items[1]).ActionCommand.Execute(null));
+        }
+
+        [Fact]
+        public void DataTileHandsItsItemToOnDataAction()
+        {
+            Content.Start();
+            var tile = (DataTileBase)((TileGridLayoutContent)Content.Layouts("featured")[0]).Items[2];
+            string id = null;
+            ItemData data = null;
+            LayoutFactory.OnDataAction = (i, d) => { id = i; data = d; };
+
+            tile.ActionCommand.Execute(null);
+            Assert.Equal("g1", id);
+            Assert.Same(tile.Data, data);
+
+            LayoutFactory.OnDataAction = null;
+            Assert.Throws<InvalidOperationException>(() => tile.ActionCommand.Execute(null));
+        }
+
+        [Fact]
+        public void M7_BackgroundFollowsTheScreenShape_AndAWidescreenChangeRefreshesIt()
+        {
+            var screen = Application.Current.Host.Content;
+            var normal = new Uri("http://example.com/4x3.jpg");
+            var wide = new Uri("http://example.com/16x9.jpg");
+            var page = new AboutPage { NormalBackgroundUri = normal };
+            var raised = new List<string>();
+            page.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            try
+            {
+                Assert.Equal(normal, page.BackgroundUri);
+                page.WidescreenBackgroundUri = wide;
+                Assert.Equal(new[] { "BackgroundUri" }, raised);
+                Assert.Equal(wide, page.BackgroundUri);
+
+                screen.ActualWidth = 640;
+                screen.ActualHeight = 480;
+                Assert.Equal(normal, page.BackgroundUri);
+                page.NormalBackgroundUri = null;
+                Assert.Equal(wide, page.BackgroundUri);
+            }
+            finally
+            {
+                screen.ActualWidth = 1280;
+                screen.ActualHeight = 720;
+            }
         }
 
         [Fact]

@@ -61,12 +61,27 @@ namespace Backend.Tests
         }
 
         /// <summary>
-        /// Waits until the cache has written what it was given and dropped its in-memory copy: a save
-        /// holds the cache partition until it is done, so a load queued after its file appears ends after it.
+        /// Whether the cache's index on storage lists the key.
         /// </summary>
-        public static void CacheSettled()
+        public static bool CacheHolds(string key)
         {
-            WaitUntil(() => Directory.Exists(CacheFolder) && Directory.GetFiles(CacheFolder, "Save_*").Length > 0);
+            try
+            {
+                return File.ReadAllText(Path.Combine(CacheFolder, "___$metadata$___")).Contains(key);
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Waits until the cache's index holds the key or not, then until the cache has finished that
+        /// work: the cache works on its storage one job at a time, so a load queued now ends after it.
+        /// </summary>
+        public static void CacheSettled(string key, bool holds)
+        {
+            WaitUntil(() => CacheHolds(key) == holds);
             var probe = new Waiter<EmptyWebResult>();
             CacheManager.Instance.BeginLoad<EmptyWebResult>("probe", null, null, (s, r) => probe.Set(null, r));
             probe.Wait();

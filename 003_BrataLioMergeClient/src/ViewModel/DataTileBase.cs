@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Input;
 using BrataLio.Merge.Client.Data;
@@ -8,8 +9,8 @@ using BrataLio.Merge.Client.ViewModel.BrataLio.Merge.Client.Internal;
 namespace BrataLio.Merge.Client.ViewModel
 {
     /// <summary>
-    /// Tile whose action command runs OnAction; subclasses override it to act when the tile is
-    /// chosen.
+    /// Tile whose action command runs OnAction, which hands the tile's item to
+    /// LayoutFactory.OnDataAction; subclasses may override it.
     /// </summary>
     public class DataTileBase : TileItemLayoutContent
     {
@@ -28,7 +29,9 @@ namespace BrataLio.Merge.Client.ViewModel
 
         protected virtual void OnAction()
         {
-
+            if (LayoutFactory.OnDataAction == null)
+                throw new InvalidOperationException("LayoutFactory.OnDataAction is not set!");
+            LayoutFactory.OnDataAction(Data.Id, Data);
         }
     }
 }

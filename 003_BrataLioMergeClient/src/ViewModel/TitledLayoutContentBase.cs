@@ -69,9 +69,9 @@ namespace BrataLio.Merge.Client.ViewModel
                 if (_widescreenBackgroundUri != value)
                 {
                     _widescreenBackgroundUri = value;
-                    // Unlike the normal URI, this does not raise BackgroundUri, so a later
-                    // widescreen change does not refresh the computed background by itself.
-                    NotifyPropertyChanged("WidescreenBackgroundUri");
+                    // Raises BackgroundUri, like the normal URI, so the computed background
+                    // refreshes when the widescreen image changes.
+                    NotifyPropertyChanged("BackgroundUri");
                 }
             }
         }

@@ -177,7 +177,9 @@ namespace GalaSoft.SimpleSerializer
                         name = p.Name;
                     }
 
-                    values.Add(Serialize(propertyValue, name));
+                    // Nullable values arrive boxed as their underlying type, so the declared type
+                    // picks the converter when one is registered for it.
+                    values.Add(HasSerializerUnit(p.PropertyType) ? SerializeUnit(name, p.PropertyType, propertyValue) : Serialize(propertyValue, name));
                 }
             });
 

@@ -45,8 +45,8 @@ namespace BrataLio.Xbox.ServiceAccess.Analytics
         }
 
         /// <summary>
-        /// Maps the console language number to a two-letter code; both 4 and 5 map to "fr", and any
-        /// unlisted value gives null, which BuildUrl sends as "-".
+        /// Maps the console language number to a two-letter code; any unlisted value gives null,
+        /// which BuildUrl sends as "-".
         /// </summary>
         static string GetXboxLangAsISOCode()
         {
@@ -85,7 +85,7 @@ namespace BrataLio.Xbox.ServiceAccess.Analytics
                     isoCode = "zh";
                     break;
                 case 5:
-                    isoCode = "fr";
+                    isoCode = "es";
                     break;
                 case 8:
                     isoCode = "es";
