@@ -432,6 +432,8 @@ namespace Backend.Tests
         [Fact]
         public void AnalyticsSendsConsoleLanguageFiveAsSpanish()
         {
+            // Localization reads the console's culture once, when first used: here with the default console.
+            Assert.Equal(1, Resources.Localization.GetConsoleLanguage());
             RuntimeHelpers.Language = 5;
             try
             {
