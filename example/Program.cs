@@ -104,7 +104,7 @@ class Program
         }
         var custom = layout as CustomLayoutContent;
         if (custom != null)
-            Console.Write(" context=" + custom.Context + " item=" + custom.DataItem.Title);
+            Console.Write(" context=" + custom.Context + (custom.DataItem != null ? " item=" + custom.DataItem.Title : ""));
         Console.WriteLine();
 
         if (pivot != null)

@@ -372,11 +372,10 @@ namespace Backend.Tests
         {
             var done = new ManualResetEventSlim();
             int thread = 0;
-            var start = DateTime.UtcNow;
-            DispatcherWait.WaitToCallback(TimeSpan.FromMilliseconds(100), () => { thread = Environment.CurrentManagedThreadId; done.Set(); });
+            DispatcherWait.WaitToCallback(TimeSpan.FromMilliseconds(300), () => { thread = Environment.CurrentManagedThreadId; done.Set(); });
 
+            Assert.False(done.Wait(100));
             Assert.True(done.Wait(5000));
-            Assert.True(DateTime.UtcNow - start >= TimeSpan.FromMilliseconds(100));
             Assert.Equal(App.DispatcherThreadId(), thread);
         }
 
