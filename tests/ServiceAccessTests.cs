@@ -206,6 +206,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void S5_AnAutomaticRetryAfterATimeoutReportsItsOwnAnswer()
+        {
+            var result = Request<StringWebResult>(new Get("slowonce/s5") { Timeout = TimeSpan.FromMilliseconds(2000), AutoRetryCount = 1 });
+
+            Assert.True(result.IsSuccessful);
+            Assert.Equal("attempt 2", result.ResultString);
+            Assert.Equal(2, Loopback.Server.HitsOf("slowonce/s5"));
+        }
+
+        [Fact]
         public void S6_ACancelledRequestReportsIsCanceled()
         {
             var waiter = new Waiter<StringWebResult>();

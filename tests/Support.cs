@@ -175,6 +175,10 @@ namespace Backend.Tests
                     Thread.Sleep(3000);
                     Respond(c, 200, "text/plain", "late");
                     break;
+                case "slowonce":
+                    int attempt = HitsOf(path);
+                    Task.Delay(attempt == 1 ? 5000 : 0).ContinueWith(t => Respond(c, 200, "text/plain", "attempt " + attempt));
+                    break;
                 case "relay":
                     Respond(c, 200, "text/xml", "<?xml version=\"1.0\"?>\n<relay command=\"connect\" host=\"relay.local\" port=\"3074\" />");
                     break;

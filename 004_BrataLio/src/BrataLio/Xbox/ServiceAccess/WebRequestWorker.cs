@@ -598,6 +598,7 @@ namespace BrataLio.Xbox.ServiceAccess
                 if (_retryCount < _request.AutoRetryCount && !_isTryingHack)
                 {
                     _haveResponseCallback = false;
+                    _hasTimedOut = false;
                     _retryCount++;
                     DoRequest();
                     return;
