@@ -49,14 +49,15 @@ class Program
             command.Execute(null);
         }
 
-        foreach (var list in LongLists)
+        foreach (var list in LongLists.Where(l => l.GroupItem != null))
         {
             var updated = new ManualResetEventSlim();
             list.Updated += (s, e) => updated.Set();
             list.UpdateItems();
             updated.Wait();
             Console.WriteLine();
-            Console.WriteLine("long list " + list.Id + ", sorted by " + list.DefaultSortOption.Name + ", filter " + list.DefaultFilterOption.Name + ":");
+            Console.WriteLine("long list " + list.Id + (list.DefaultSortOption != null ? ", sorted by " + list.DefaultSortOption.Name : "")
+                + (list.DefaultFilterOption != null ? ", filter " + list.DefaultFilterOption.Name : "") + ":");
             foreach (TileItemLayoutContent tile in list.Items)
                 Console.WriteLine("  " + tile.Title + " (" + tile.SubTitle + ")");
         }
