@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -29,6 +30,8 @@ namespace Backend.Tests
         public Doc Inner { get; set; }
         public int? Count { get; set; }
         public bool? Ok { get; set; }
+        public double? Ratio { get; set; }
+        public float? Scale { get; set; }
     }
 
     class Post : WebRequestBase
@@ -144,6 +147,7 @@ namespace Backend.Tests
             var serializer = new JsonSerializer();
             string text = serializer.Serialize(new Doc { Name = "a", Count = 3, Ok = true, Tags = new List<string> { "t" } });
             Assert.Contains("\"Count\":3", text);
+            Assert.Contains("\"Ok\":true", text);
             var back = serializer.Deserialize<Doc>(text);
             Assert.Equal(new object[] { "a", 3, true, "t" }, new object[] { back.Name, back.Count, back.Ok, back.Tags.Single() });
 
@@ -154,6 +158,23 @@ namespace Backend.Tests
             loaded.Load(saved.CacheVersion, new MemoryStream(stream.ToArray()));
             Assert.Equal(4, loaded.Item.Count);
             Assert.False(loaded.Item.Ok);
+
+            // Quotes, backslashes and line breaks, a null list entry, and fractions on a device that writes 1,5.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var odd = new Doc { Name = "say \"hi\"\n\\", Inner = new Doc { Name = "end\\" }, Tags = new List<string> { "\"x\"", null }, Ratio = 0.25, Scale = 1.5f };
+                string json = serializer.Serialize(odd);
+                System.Text.Json.JsonDocument.Parse(json).Dispose();
+                var read = serializer.Deserialize<Doc>(json);
+                Assert.Equal(new object[] { odd.Name, "end\\", "\"x\"", null, 0.25, 1.5f },
+                    new object[] { read.Name, read.Inner.Name, read.Tags[0], read.Tags[1], read.Ratio, read.Scale });
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

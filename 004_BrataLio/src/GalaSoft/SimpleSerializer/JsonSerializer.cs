@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.Encodings.Web;
 
 namespace GalaSoft.SimpleSerializer
 {
@@ -24,21 +25,23 @@ namespace GalaSoft.SimpleSerializer
 
         private static object DeserializeDefault(string serial, Type propertyType)
         {
-            var parseMethod = propertyType.GetMethod("Parse",
-                new[] { typeof(string) });
+            // Types that can parse in a given culture read the invariant text the writers produce.
+            var parseMethod = propertyType.GetMethod("Parse", new[] { typeof(string), typeof(IFormatProvider) })
+                ?? propertyType.GetMethod("Parse", new[] { typeof(string) });
+            Func<string, object[]> arguments = text => parseMethod.GetParameters().Length == 2 ? new object[] { text, CultureInfo.InvariantCulture } : new object[] { text };
             object value;
             if (parseMethod != null)
             {
                 try
                 {
-                    value = parseMethod.Invoke(null, new string[] { serial });
+                    value = parseMethod.Invoke(null, arguments(serial));
                 }
                 catch (TargetInvocationException)
                 {
                     // Retries after stripping the first and last characters, e.g. "\"42\"" becomes
                     // "42" for quoted numbers; a second failure propagates.
                     serial = serial.Substring(1, serial.Length - 2).Trim();
-                    value = parseMethod.Invoke(null, new string[] { serial });
+                    value = parseMethod.Invoke(null, arguments(serial));
                 }
             }
             else
@@ -73,15 +76,21 @@ namespace GalaSoft.SimpleSerializer
                 return null;
             }
 
-            // Only unescapes "\/", so "a\/b" becomes "a/b"; other escapes stay as written.
-            return serial.Trim().Trim(new char[] { '"' }).Replace("\\/", "/");
+            // A quoted value is read as a JSON string, so every escape in it is undone; other text
+            // only has "\/" unescaped, so "a\/b" becomes "a/b".
+            string text = serial.Trim();
+            if (text.Length > 1 && text[0] == '"' && text[text.Length - 1] == '"')
+            {
+                return System.Text.Json.JsonSerializer.Deserialize<string>(text);
+            }
+
+            return text.Trim(new char[] { '"' }).Replace("\\/", "/");
         }
 
         private static string SerializeString(string propertyValue, string propertyName)
         {
-            // Quotes are added without escaping, so a value containing a quote produces invalid
-            // JSON.
-            return SerializeDefault(string.Format(CultureInfo.InvariantCulture, "\"{0}\"", propertyValue), propertyName);
+            // Quotes, backslashes and control characters in the value are escaped.
+            return SerializeDefault(string.Format(CultureInfo.InvariantCulture, "\"{0}\"", JavaScriptEncoder.UnsafeRelaxedJsonEscaping.Encode(propertyValue)), propertyName);
         }
 
         private static Uri DeserializeUri(string serial, Type propertyType)
@@ -110,9 +119,8 @@ namespace GalaSoft.SimpleSerializer
         {
             string stringValue = DeserializeString(serial, propertyType);
             int intValue;
-            // Parsing runs in the current culture with no invariant culture given, so the decimal
-            // separator depends on the device settings.
-            if (stringValue != null && int.TryParse(stringValue, out intValue))
+            // Numbers are read and written in the invariant culture, whatever the device settings.
+            if (stringValue != null && int.TryParse(stringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out intValue))
             {
                 return intValue;
             }
@@ -126,7 +134,7 @@ namespace GalaSoft.SimpleSerializer
             {
                 // These nullable writers always emit a name, so at top level they produce "\"\":5"
                 // style text.
-                return string.Format(CultureInfo.InvariantCulture, "\"{0}\":{1}", propertyName, propertyValue.Value.ToString());
+                return string.Format(CultureInfo.InvariantCulture, "\"{0}\":{1}", propertyName, propertyValue.Value.ToString(CultureInfo.InvariantCulture));
             }
             else
             {
@@ -150,7 +158,7 @@ namespace GalaSoft.SimpleSerializer
         {
             if (propertyValue.HasValue)
             {
-                return string.Format(CultureInfo.InvariantCulture, "\"{0}\":{1}", propertyName, propertyValue.Value.ToString());
+                return string.Format(CultureInfo.InvariantCulture, "\"{0}\":{1}", propertyName, propertyValue.Value ? "true" : "false");
             }
             else
             {
@@ -162,7 +170,7 @@ namespace GalaSoft.SimpleSerializer
         {
             string stringValue = DeserializeString(serial, propertyType);
             float floatValue;
-            if (stringValue != null && float.TryParse(stringValue, out floatValue))
+            if (stringValue != null && float.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
             {
                 return floatValue;
             }
@@ -174,7 +182,7 @@ namespace GalaSoft.SimpleSerializer
         {
             if (propertyValue.HasValue)
             {
-                return string.Format(CultureInfo.InvariantCulture, "\"{0}\":{1}", propertyName, propertyValue.Value.ToString());
+                return string.Format(CultureInfo.InvariantCulture, "\"{0}\":{1}", propertyName, propertyValue.Value.ToString(CultureInfo.InvariantCulture));
             }
             else
             {
@@ -186,7 +194,7 @@ namespace GalaSoft.SimpleSerializer
         {
             string stringValue = DeserializeString(serial, propertyType);
             double doubleValue;
-            if (stringValue != null && double.TryParse(stringValue, out doubleValue))
+            if (stringValue != null && double.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out doubleValue))
             {
                 return doubleValue;
             }
@@ -198,7 +206,7 @@ namespace GalaSoft.SimpleSerializer
         {
             if (propertyValue.HasValue)
             {
-                return string.Format(CultureInfo.InvariantCulture, "\"{0}\":{1}", propertyName, propertyValue.Value.ToString());
+                return string.Format(CultureInfo.InvariantCulture, "\"{0}\":{1}", propertyName, propertyValue.Value.ToString(CultureInfo.InvariantCulture));
             }
             else
             {
@@ -279,9 +287,15 @@ namespace GalaSoft.SimpleSerializer
                                 }
                                 break;
                             case '"':
-                                // A quote preceded by a backslash doesn't toggle string state;
-                                // "\\\"" is mishandled as escaped.
-                                if (i == 0 || arrayOrObjectContent[i - 1] != '\\')
+                                // A quote after an odd number of backslashes is escaped and doesn't
+                                // toggle string state; in "a\\" the last quote ends the string.
+                                int backslashes = 0;
+                                while (i - backslashes > 0 && arrayOrObjectContent[i - backslashes - 1] == '\\')
+                                {
+                                    ++backslashes;
+                                }
+
+                                if (backslashes % 2 == 0)
                                 {
                                     inStr = !inStr;
                                 }

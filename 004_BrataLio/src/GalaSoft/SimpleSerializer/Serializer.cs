@@ -74,7 +74,8 @@ namespace GalaSoft.SimpleSerializer
             var values = new List<string>();
             foreach (object element in list)
             {
-                values.Add(Serialize(element, null));
+                // A null entry is written as null, which reads back as a null entry.
+                values.Add(element == null ? "null" : Serialize(element, null));
             }
 
             if (properyName != null)
@@ -94,8 +95,8 @@ namespace GalaSoft.SimpleSerializer
 
         private string Serialize(object element, string propertyName)
         {
-            // Throws on a null element; null property values are filtered out by SerializeObject
-            // before they reach this point.
+            // Throws on a null element; null property values are filtered out by SerializeObject,
+            // and null list entries by SerializeFromEnumerable, before they reach this point.
             Type elementType = element.GetType();
 
             // Registered converters are checked before IEnumerable, so string (which is
