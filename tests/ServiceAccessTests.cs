@@ -38,10 +38,11 @@ namespace Backend.Tests
     {
         public RequestStreamKind Kind;
         public Action<RequestStreamWriter> Body;
+        public string Path = "echo";
 
         protected override string GetUrl()
         {
-            return Loopback.Server.Url + "echo";
+            return Loopback.Server.Url + Path;
         }
 
         protected override RequestStreamKind HasRequestStream()
@@ -224,6 +225,9 @@ namespace Backend.Tests
             Assert.Equal(404, result.Error.StatusCode);
             Assert.Equal("Client side request timeout!", result.Error.StatusDescription);
             Assert.False(result.IsCanceled);
+
+            var post = Request<StringWebResult>(new Post { Path = "slow/s5post", Kind = RequestStreamKind.RawText, Body = w => w.SetRawText("x"), Timeout = TimeSpan.FromMilliseconds(300), AutoRetryCount = 0 });
+            Assert.IsType<TimeoutException>(post.Error.Exception);
         }
 
         [Fact]
@@ -259,7 +263,8 @@ namespace Backend.Tests
                 var waiter = new Waiter<StringWebResult>();
                 DataProvider.RequestWeb<StringWebResult>(new Get("fail/s7") { AutoRetryCount = 0, IsPromptingRetry = true, FriendlyName = "Loading s7" }, waiter.Set);
                 Assert.True(added.Wait(10000));
-                Assert.Equal(new[] { "Loading s7" }, RetryPromptQueue.GetRetryItems());
+                var names = RetryPromptQueue.GetRetryItems();
+                Assert.Equal(new[] { "Loading s7" }, names);
 
                 added.Reset();
                 RetryPromptQueue.Retry();
@@ -270,6 +275,7 @@ namespace Backend.Tests
                 RetryPromptQueue.Cancel();
                 Assert.Equal(500, waiter.Wait().Error.StatusCode);
                 Assert.Empty(RetryPromptQueue.GetRetryItems());
+                Assert.Equal(new[] { "Loading s7" }, names);
             }
             finally
             {
@@ -331,6 +337,10 @@ namespace Backend.Tests
             DataProvider.RequestWebMultiple(failing, failed.Set);
             Assert.Equal(500, failed.Wait().Error.StatusCode);
             Assert.Equal(1, waiter.Calls);
+
+            var none = new Waiter<MultipleResults>();
+            DataProvider.RequestWebMultiple(new MultipleWebRequestOptions(), none.Set);
+            Assert.Empty(none.Wait().Results);
         }
 
         [Fact]

@@ -221,10 +221,14 @@ namespace BrataLio.Xbox.ServiceAccess
                     }
 
                     // The memory copy is dropped once storage handles it, whether the write
-                    // succeeded or not.
+                    // succeeded or not, unless a newer save of the key has replaced it.
                     lock (_inMemoryCache)
                     {
-                        _inMemoryCache.Remove(key);
+                        IResult pending;
+                        if (_inMemoryCache.TryGetValue(key, out pending) && pending == data.Item)
+                        {
+                            _inMemoryCache.Remove(key);
+                        }
                     }
                 });
         }
@@ -458,6 +462,7 @@ namespace BrataLio.Xbox.ServiceAccess
         private void OnCacheContainerOpened(IAsyncResult ar)
         {
             var openData = (OpenContainerData)ar.AsyncState;
+            bool isCallbackStarted = false;
 
             try
             {
@@ -476,15 +481,16 @@ namespace BrataLio.Xbox.ServiceAccess
                         }
                     }
 
+                    isCallbackStarted = true;
                     openData.Callback(openData.UserState, container);
                 }
 
                 _storageOpenEvent.Set();
             }
-            catch (InvalidOperationException)
+            catch (InvalidOperationException) when (!isCallbackStarted)
             {
-                // InvalidOperationException is taken to mean storage cannot be used at all, so
-                // caching stays off for the rest of the session.
+                // InvalidOperationException from opening the container is taken to mean storage
+                // cannot be used at all, so caching stays off for the rest of the session.
                 _isAbleToCache = false;
 
                 _storageOpenEvent.Set();

@@ -70,11 +70,12 @@ namespace BrataLio.Xbox.ServiceAccess
 
         public void Process(ICustomRequest request)
         {
-            // A second Process call while busy is ignored; the request is cast to TRequest and
-            // throws if it is another type.
+            // A second Process call while busy is ignored; a new request can be cancelled again.
+            // The request is cast to TRequest and throws if it is another type.
             if (!IsProcessing)
             {
                 IsProcessing = true;
+                IsCanceled = false;
                 OnProcess((TRequest)request);
             }
         }

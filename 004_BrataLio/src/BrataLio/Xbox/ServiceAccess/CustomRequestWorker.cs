@@ -50,8 +50,8 @@ namespace BrataLio.Xbox.ServiceAccess
         private void OnCompleted()
         {
 
-            // Callback, result and request are cleared after the first call, so later completions
-            // or cancellations are ignored.
+            // Callback, result and request are cleared and the worker stops running after the
+            // first call, so later completions or cancellations are ignored.
             Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     if (_resultCallback != null)
@@ -59,6 +59,7 @@ namespace BrataLio.Xbox.ServiceAccess
                          
                         _resultCallback(this._request, (T)_result);
                         _resultCallback = null;
+                        _isRunning = false;
                         _result = null;
                         _request = null;
                     }

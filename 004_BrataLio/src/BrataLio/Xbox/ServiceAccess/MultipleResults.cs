@@ -29,6 +29,12 @@ namespace BrataLio.Xbox.ServiceAccess
             {
                 _requestedItems.Add(item.Start(OnComplete));
             }
+
+            // An empty list has nothing to wait for, so it completes at once with no results.
+            if (_requestsCount == 0)
+            {
+                NotifyComplete();
+            }
         }
 
         protected override void OnCancel(IRequestBase request)
@@ -50,8 +56,7 @@ namespace BrataLio.Xbox.ServiceAccess
         private void OnComplete(IRequestBase webRequest, WebResultBase result)
         {
             Results.Add(new ResultInfo() { Request = webRequest, Result = result });
-            // Completion is decided by count, so an empty list never calls NotifyComplete and the
-            // batch never finishes.
+            // Completion is decided by count; an empty list has completed in OnProcess.
             if (Results.Count == _requestsCount) //all requests have completed
             {
                 // Only the first cancelled or failed result in completion order is reported; later

@@ -51,21 +51,24 @@ namespace BrataLio.Xbox.ServiceAccess
             }
         }
 
-        internal static void Remove(IRetryItem item)
+        internal static bool Remove(IRetryItem item)
         {
             lock (_retryItems)
             {
-                _retryItems.Remove(item);
+                return _retryItems.Remove(item);
             }
         }
 
         public static IEnumerable<string> GetRetryItems()
         {
-            // Reads the list without the lock and lazily, so the items are enumerated only when
-            // the caller iterates; items with no friendly name are left out.
-            return from item in _retryItems
-                   where item.FriendlyName != null
-                   select item.FriendlyName;
+            // Copies the names under the lock, so a request that fails or is cancelled meanwhile
+            // cannot change the list the caller iterates; items with no friendly name are left out.
+            lock (_retryItems)
+            {
+                return (from item in _retryItems
+                        where item.FriendlyName != null
+                        select item.FriendlyName).ToList();
+            }
         }
 
         public static void Retry()

@@ -111,9 +111,10 @@ namespace BrataLio.Xbox.ServiceAccess
             IsCanceled = true;
             // Aborting makes the pending callback complete with an exception or with IsCanceled
             // set, so the callback still reaches OnCompleted.
-            if (IsRunning && _lastWebRequest != null)
+            var lastWebRequest = _lastWebRequest;
+            if (IsRunning && lastWebRequest != null)
             {
-                _lastWebRequest.Abort();
+                lastWebRequest.Abort();
                 _lastWebRequest = null;
             }
             if (_isHackTimerEnbled)
@@ -128,14 +129,18 @@ namespace BrataLio.Xbox.ServiceAccess
                 }
             }
 
-            if (_timeoutTimer != null)
+            var timeoutTimer = Interlocked.Exchange(ref _timeoutTimer, null);
+            if (timeoutTimer != null)
             {
-                _timeoutTimer.Dispose();
-                _timeoutTimer = null;
+                timeoutTimer.Dispose();
             }
             // Takes the worker off any pending user retry prompt so the prompt cannot restart a
-            // cancelled request.
-            RetryPromptQueue.Remove(this);
+            // cancelled request; a worker that waited there hands its result on as cancelled.
+            if (RetryPromptQueue.Remove(this))
+            {
+                _result.IsCanceled = true;
+                RaiseResult();
+            }
         }
 
         public IRequestBase GetRequest()
@@ -172,9 +177,10 @@ namespace BrataLio.Xbox.ServiceAccess
                 IsCanceled = true;
                 if (IsRunning)
                 {
-                    if (_lastWebRequest != null)
+                    var lastWebRequest = _lastWebRequest;
+                    if (lastWebRequest != null)
                     {
-                        _lastWebRequest.Abort();
+                        lastWebRequest.Abort();
                         _lastWebRequest = null;
                     }
                 }
@@ -273,7 +279,7 @@ namespace BrataLio.Xbox.ServiceAccess
                 // active so that OnCompleted's decrement stays balanced.
                 if (DesignerHelper.IsInDesignMode || _request.IsFake)
                 {
-                    _activeRequests++;
+                    Interlocked.Increment(ref _activeRequests);
                     _result = Activator.CreateInstance<T>();
                     ((WebResultBase)((object)_result)).ProcessFake(_request);
                     OnCompleted();
@@ -283,7 +289,7 @@ namespace BrataLio.Xbox.ServiceAccess
                 // A hack-timer restart already holds its slot in the active count from the first
                 // attempt.
                 if (!_isTryingHack)
-                    _activeRequests++;
+                    Interlocked.Increment(ref _activeRequests);
                 var rq = WebRequest.CreateHttp(url);
 
                 RequestStreamKind method = _request.HasRequestStreamInternal();
@@ -314,6 +320,15 @@ namespace BrataLio.Xbox.ServiceAccess
                     }
                 }
                 _lastWebRequest = rq;
+
+                // The timeout timer covers the request body too, so POST requests also get a
+                // client-side timeout.
+                if (_request.Timeout != null)
+                {
+                    // A one-shot timer, since -1 disables repeating. A timeout over about
+                    // 24.8 days overflows the int cast.
+                    _timeoutTimer = new Timer(new TimerCallback(OnTimeoutTick), null, (int)_request.Timeout.Value.TotalMilliseconds, -1);
+                }
 
                 if (_writer != null)
                 {
@@ -351,14 +366,6 @@ namespace BrataLio.Xbox.ServiceAccess
                     try
                     {
 
-                        // The timeout timer is only armed on the bodyless path. POST requests
-                        // never get a client-side timeout.
-                        if (_request.Timeout != null)
-                        {
-                            // A one-shot timer, since -1 disables repeating. A timeout over about
-                            // 24.8 days overflows the int cast.
-                            _timeoutTimer = new Timer(new TimerCallback(OnTimeoutTick), null, (int)_request.Timeout.Value.TotalMilliseconds, -1);
-                        }
                         rq.BeginGetResponse(OnGotResponse, rq);
                         return;
                     }
@@ -413,10 +420,10 @@ namespace BrataLio.Xbox.ServiceAccess
                 }
             }
 
-            if (_timeoutTimer != null)
+            var timeoutTimer = Interlocked.Exchange(ref _timeoutTimer, null);
+            if (timeoutTimer != null)
             {
-                _timeoutTimer.Dispose();
-                _timeoutTimer = null;
+                timeoutTimer.Dispose();
             }
 
             // Set false by OnCompleted, for example after a hack-timer failure, so a late response
@@ -574,8 +581,14 @@ namespace BrataLio.Xbox.ServiceAccess
                 _isRunning = false;
                 // Every started attempt must reach this decrement exactly once to keep the shared
                 // count accurate.
-                _activeRequests--;
+                Interlocked.Decrement(ref _activeRequests);
                 _lastWebRequest = null;
+                // The attempt is over, so its timeout timer cannot fire during a later attempt.
+                var timeoutTimer = Interlocked.Exchange(ref _timeoutTimer, null);
+                if (timeoutTimer != null)
+                {
+                    timeoutTimer.Dispose();
+                }
                 // A timeout ends as a cancellation and is rewritten here as an error with status
                 // 404, so it is retried or prompted like any other failure.
                 if (_hasTimedOut)

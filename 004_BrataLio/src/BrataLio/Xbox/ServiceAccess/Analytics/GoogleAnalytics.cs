@@ -149,12 +149,12 @@ namespace BrataLio.Xbox.ServiceAccess.Analytics
             else
             {
 
-                url.AppendFormat("&utmr={0}", Uri.EscapeUriString(data.UrlReferrer));
+                url.AppendFormat("&utmr={0}", Uri.EscapeDataString(data.UrlReferrer));
             }
 
             if (data.RequestUrl != null)
             {
-                url.AppendFormat("&utmp={0}", Uri.EscapeUriString(data.RequestUrl));
+                url.AppendFormat("&utmp={0}", Uri.EscapeDataString(data.RequestUrl));
             }
             else
             {
@@ -239,9 +239,9 @@ namespace BrataLio.Xbox.ServiceAccess.Analytics
 
         static string GenerateTimestamp(DateTimeOffset dateTime)
         {
-            // The epoch DateTime is compared as local time when converted to DateTimeOffset, so
-            // the result shifts by the device offset; the seconds are rounded, not truncated.
-            TimeSpan timeSpan = dateTime - new DateTime(1970, 1, 1);
+            // The epoch is taken in UTC, so the device's offset does not shift the result; the
+            // seconds are rounded, not truncated.
+            TimeSpan timeSpan = dateTime - new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero);
             return
                 Convert.ToInt64(timeSpan.TotalSeconds)
                     .ToString(CultureInfo.InvariantCulture);
