@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows;
@@ -82,6 +83,14 @@ namespace Backend.Tests
 
             var about = Assert.IsType<CustomLayoutContent>(layouts[1]);
             Assert.Equal(new[] { "about-page", "About this app" }, new[] { about.Context, about.DataItem.Title });
+
+            // A selected flag that is not true or false leaves its pivot unselected.
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "flags.xml"), "<Response xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Layouts>"
+                + "<Layout xsi:type=\"PivotLayout\" Id=\"flags\"><Items><PivotItem Title=\"A\" IsSelected=\"1\" /><PivotItem Title=\"B\" IsSelected=\"true\" /></Items></Layout></Layouts></Response>");
+            var flags = new Waiter<LayoutWebResult>();
+            MergeServiceRequests.GetLayout(new GetLayoutOptions { LayoutId = "flags", FakeResourcePath = "flags.xml" }, flags.Set);
+            var pivots = Assert.IsType<PivotLayoutContent>(flags.Wait().Item.Single());
+            Assert.Equal(new object[] { 1, false }, new object[] { pivots.SelectedIndex, pivots.Pivots[0].IsSelected });
         }
 
         [Fact]
@@ -258,6 +267,13 @@ namespace Backend.Tests
                     Assert.Equal("Copper Canyon", item.Wait().Item.Item.Title);
                 }
                 Assert.Equal(3, server.Requests.Count(r => r.Contains(region)));
+
+                foreach (var title in new[] { "Bright Notes", "Daily Forecast" })
+                {
+                    var byTitle = new Waiter<ItemWebResult>();
+                    MergeServiceRequests.GetItem(new GetItemOptions { Title = title, Region = region }, byTitle.Set);
+                    Assert.Equal(title, byTitle.Wait().Item.Item.Title);
+                }
             }
             finally
             {

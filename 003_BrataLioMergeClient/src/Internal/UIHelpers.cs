@@ -239,8 +239,8 @@ namespace BrataLio.Merge.Client.Internal
         public static T FindChildWithPropertyValue<T>(this DependencyObject parent, DependencyProperty property, object value) where T : FrameworkElement
         {
             if (parent == null) return null;
-            // Throws when the property's value is null.
-            if (parent is T && parent.GetValue(property).Equals(value))
+            // A null property value matches only a null value.
+            if (parent is T && Equals(parent.GetValue(property), value))
             {
                 return (T)parent;
             }

@@ -6,7 +6,7 @@ using System.Text;
 namespace BrataLio.Merge.Client.Service
 {
     /// <summary>
-    /// Request for one item by Id or by Title, cached under the Id.
+    /// Request for one item by Id or by Title, cached under the options it sends.
     /// </summary>
     public class GetItemOptions : CachingWebRequestBase
     {
@@ -44,8 +44,7 @@ namespace BrataLio.Merge.Client.Service
 
         protected override string GetCacheKey()
         {
-            // The key uses only Id, so requests by Title with no Id all share the key "Item".
-            return "Item" + (Id ?? string.Empty);
+            return "Item" + (Id ?? string.Empty) + "Title" + (Title ?? string.Empty) + "Region" + (Region ?? string.Empty) + "Type" + (Type ?? string.Empty);
         }
 
         /// <summary>
@@ -60,7 +59,7 @@ namespace BrataLio.Merge.Client.Service
             }
             else if (!string.IsNullOrEmpty(Title))
             {
-                escaped.Append(string.Format("{0}{1}", MergeServiceRequests.BaseUrl, string.Format("Api/Item?title={0}", Title ?? string.Empty)));
+                escaped.Append(string.Format("{0}{1}", MergeServiceRequests.BaseUrl, string.Format("Api/Item?title={0}", Uri.EscapeDataString(Title))));
             }
             // With neither Id nor Title the base part is empty, so the result starts with "&".
             if (Type != null) { escaped.AppendFormat("&type={0}", Type); }

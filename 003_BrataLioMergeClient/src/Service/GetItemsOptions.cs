@@ -95,13 +95,13 @@ namespace BrataLio.Merge.Client.Service
                 return URLCacheKeIdentifier;
             }
 
-            // Every parameter ends with '&', so the query always has a trailing '&'. Values are
-            // inserted without URL encoding.
+            // Every parameter ends with '&', so the query always has a trailing '&'. Only the
+            // search text is URL encoded; the other values are ids and numbers.
             var newRequest = new StringBuilder("Api/Items?");
             if (Region != null)
                 newRequest.Append(string.Format("region={0}&", Region));
             if (Text != null)
-                newRequest.Append(string.Format("text={0}&", Text));
+                newRequest.Append(string.Format("text={0}&", Uri.EscapeDataString(Text)));
             if (Take != 0)
                 newRequest.Append(string.Format("take={0}&", Take));
             if (Skip != 0)

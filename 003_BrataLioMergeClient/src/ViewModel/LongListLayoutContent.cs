@@ -61,10 +61,10 @@ namespace BrataLio.Merge.Client.ViewModel
                         }
                     }
 
-                    if (c.DefaultFilterOption == null)
+                    if (c.DefaultFilterOption == null && c.FilterOptions.Count > 0)
                     {
-                        // Falls back to the first option when none matches the default id. Throws
-                        // if the options list is empty.
+                        // Falls back to the first option when none matches the default id; an
+                        // empty options list leaves no default.
                         c.DefaultFilterOption = c.FilterOptions[0];
                     }
 
@@ -83,7 +83,7 @@ namespace BrataLio.Merge.Client.ViewModel
                         }
                     }
 
-                    if (c.DefaultSortOption == null)
+                    if (c.DefaultSortOption == null && c.SortOptions.Count > 0)
                     {
                         c.DefaultSortOption = c.SortOptions[0];
                     }

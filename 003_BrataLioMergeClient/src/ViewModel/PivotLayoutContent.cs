@@ -62,11 +62,14 @@ namespace BrataLio.Merge.Client.ViewModel
                     }
                 }
                 layoutContent.Pivots.Add(pivotContent);
-                // bool.Parse throws on non-empty text that is not true or false, so such input
-                // fails the whole build. When several items say true, the last one wins
-                // SelectedIndex.
-                if (!string.IsNullOrEmpty(pivotItem.IsSelected) && bool.Parse(pivotItem.IsSelected))
+                // Text that is not true or false leaves the item unselected. When several items
+                // say true, the last one wins and the earlier one is unselected.
+                if (b)
+                {
+                    if (layoutContent.SelectedIndex >= 0)
+                        layoutContent.Pivots[layoutContent.SelectedIndex].IsSelected = false;
                     layoutContent.SelectedIndex = index;
+                }
                 index++;
             }
 

@@ -30,6 +30,10 @@ namespace BrataLio.Merge.Client.ViewModel
                 {
                     _title = value;
                     NotifyPropertyChanged("Title");
+                    if (_vuiText == null)
+                    {
+                        NotifyPropertyChanged("VuiText");
+                    }
                 }
             }
         }
@@ -128,8 +132,8 @@ namespace BrataLio.Merge.Client.ViewModel
         }
 
         /// <summary>
-        /// With no explicit voice text, this falls back to Title, but changing Title raises no
-        /// VuiText notification.
+        /// With no explicit voice text, this falls back to Title, and changing Title then also
+        /// raises VuiText.
         /// </summary>
         public string VuiText
         {
