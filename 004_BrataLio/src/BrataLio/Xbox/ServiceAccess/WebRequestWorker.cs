@@ -129,10 +129,10 @@ namespace BrataLio.Xbox.ServiceAccess
                 }
             }
 
-            var timeoutTimer = Interlocked.Exchange(ref _timeoutTimer, null);
-            if (timeoutTimer != null)
+            if (_timeoutTimer != null)
             {
-                timeoutTimer.Dispose();
+                _timeoutTimer.Dispose();
+                _timeoutTimer = null;
             }
             // Takes the worker off any pending user retry prompt so the prompt cannot restart a
             // cancelled request; a worker that waited there hands its result on as cancelled.
@@ -204,11 +204,12 @@ namespace BrataLio.Xbox.ServiceAccess
 
         /// <summary>
         /// The timeout is reported through Cancel, and _hasTimedOut later turns that cancellation
-        /// into a timeout error in OnCompleted.
+        /// into a timeout error in OnCompleted. The timer's state is the request it was armed
+        /// for, so a timer left from an earlier attempt cannot cancel a later one.
         /// </summary>
         private void OnTimeoutTick(object state)
         {
-            if ((IsRunning) && (_lastWebRequest != null))
+            if ((IsRunning) && (_lastWebRequest == state))
             {
                 _hasTimedOut = true;
                 Cancel();
@@ -327,7 +328,7 @@ namespace BrataLio.Xbox.ServiceAccess
                 {
                     // A one-shot timer, since -1 disables repeating. A timeout over about
                     // 24.8 days overflows the int cast.
-                    _timeoutTimer = new Timer(new TimerCallback(OnTimeoutTick), null, (int)_request.Timeout.Value.TotalMilliseconds, -1);
+                    _timeoutTimer = new Timer(new TimerCallback(OnTimeoutTick), rq, (int)_request.Timeout.Value.TotalMilliseconds, -1);
                 }
 
                 if (_writer != null)
@@ -420,10 +421,10 @@ namespace BrataLio.Xbox.ServiceAccess
                 }
             }
 
-            var timeoutTimer = Interlocked.Exchange(ref _timeoutTimer, null);
-            if (timeoutTimer != null)
+            if (_timeoutTimer != null)
             {
-                timeoutTimer.Dispose();
+                _timeoutTimer.Dispose();
+                _timeoutTimer = null;
             }
 
             // Set false by OnCompleted, for example after a hack-timer failure, so a late response
@@ -583,12 +584,6 @@ namespace BrataLio.Xbox.ServiceAccess
                 // count accurate.
                 Interlocked.Decrement(ref _activeRequests);
                 _lastWebRequest = null;
-                // The attempt is over, so its timeout timer cannot fire during a later attempt.
-                var timeoutTimer = Interlocked.Exchange(ref _timeoutTimer, null);
-                if (timeoutTimer != null)
-                {
-                    timeoutTimer.Dispose();
-                }
                 // A timeout ends as a cancellation and is rewritten here as an error with status
                 // 404, so it is retried or prompted like any other failure.
                 if (_hasTimedOut)
