@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 using BrataLio.Merge.Client.Data;
-using BrataLio.Merge.Client.ViewModel.BrataLio.Merge.Client.Internal;
+using BrataLio.Merge.Client.Internal;
 
 namespace BrataLio.Merge.Client.ViewModel
 {

@@ -4,7 +4,7 @@ using System.Windows.Input;
 using BrataLio.Merge.Client.Data;
 using BrataLio.Merge.Client.Data.Layout;
 using BrataLio.Merge.Client.Service;
-using BrataLio.Merge.Client.ViewModel.BrataLio.Merge.Client.Internal;
+using BrataLio.Merge.Client.Internal;
 
 namespace BrataLio.Merge.Client.ViewModel
 {

@@ -2,7 +2,7 @@ using BrataLio.Merge.Client.Data;
 using BrataLio.Merge.Client.Data.Layout;
 using BrataLio.Merge.Client.Data.Responses;
 using BrataLio.Merge.Client.Service;
-using BrataLio.Merge.Client.ViewModel.BrataLio.Merge.Client.Internal;
+using BrataLio.Merge.Client.Internal;
 using BrataLio.Xbox.ServiceAccess;
 using System;
 using System.Collections.ObjectModel;

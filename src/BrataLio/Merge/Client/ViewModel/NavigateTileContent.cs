@@ -1,7 +1,7 @@
 using BrataLio.Merge.Client.Data.Layout;
 using System;
 using System.Windows.Input;
-using BrataLio.Merge.Client.ViewModel.BrataLio.Merge.Client.Internal;
+using BrataLio.Merge.Client.Internal;
 
 namespace BrataLio.Merge.Client.ViewModel
 {

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Input;
 
-namespace BrataLio.Merge.Client.ViewModel.BrataLio.Merge.Client.Internal
+namespace BrataLio.Merge.Client.Internal
 {
     /// <summary>
     /// Command that forwards to delegates; the parameter is cast to T and an incompatible value

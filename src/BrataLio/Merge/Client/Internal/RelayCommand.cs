@@ -1,8 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Windows.Input;
+using BrataLio.Merge.Client.ViewModel;
 
-namespace BrataLio.Merge.Client.ViewModel.BrataLio.Merge.Client.Internal
+namespace BrataLio.Merge.Client.Internal
 {
     /// <summary>
     /// Command that forwards Execute and CanExecute to delegates given at construction, so view
