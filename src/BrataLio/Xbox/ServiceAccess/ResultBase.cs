@@ -1,4 +1,5 @@
 using System.IO;
+using BrataLio.Xbox.ServiceAccess.Helpers;
 
 namespace BrataLio.Xbox.ServiceAccess
 {

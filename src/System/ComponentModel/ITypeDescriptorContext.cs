@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
@@ -12,13 +11,5 @@ namespace System.ComponentModel
         /// </summary>
         [IndexerName("PropertyDescriptor")]
         CaptureCollection this[sbyte value] { get; }
-    }
-    public interface IComponent : IDisposable
-    {
-        /// <summary>
-        /// SpecialName marks this as an accessor-style method even though it takes three arguments.
-        /// </summary>
-        [SpecialName]
-        void set_Site(string value, int width, int height);
     }
 }

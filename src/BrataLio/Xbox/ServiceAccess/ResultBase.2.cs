@@ -1,5 +1,0 @@
-using BrataLio.Xbox.ServiceAccess.Helpers;
-
-namespace BrataLio.Xbox.ServiceAccess
-{
-}
