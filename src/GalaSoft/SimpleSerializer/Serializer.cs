@@ -69,7 +69,7 @@ namespace GalaSoft.SimpleSerializer
             }
         }
 
-        private string SerializeFromEnumerable(IEnumerable list, string properyName)
+        private string SerializeFromEnumerable(IEnumerable list, string propertyName)
         {
             var values = new List<string>();
             foreach (object element in list)
@@ -78,9 +78,9 @@ namespace GalaSoft.SimpleSerializer
                 values.Add(element == null ? "null" : Serialize(element, null));
             }
 
-            if (properyName != null)
+            if (propertyName != null)
             {
-                return ArrangeInArray(properyName, values);
+                return ArrangeInArray(propertyName, values);
             }
             else
             {

@@ -15,9 +15,9 @@ namespace BrataLio.Xbox.ServiceAccess
 
             using (Stream stream = response.GetResponseStream())
             {
-                using (var reader1 = new StreamReader(stream))
+                using (var reader = new StreamReader(stream))
                 {
-                    this.ResultString = reader1.ReadToEnd();
+                    this.ResultString = reader.ReadToEnd();
                 }
 
             }

@@ -26,7 +26,7 @@ namespace BrataLio.Xbox.ServiceAccess
         /// <summary>
         /// Constant false, so every hack-timer branch is skipped and OnTick is never scheduled.
         /// </summary>
-        private static readonly bool _isHackTimerEnbled = false;
+        private static readonly bool _isHackTimerEnabled = false;
         private static readonly TimeSpan _hackTimerWait = TimeSpan.FromSeconds(5);
 
         private int _retryCount;
@@ -117,7 +117,7 @@ namespace BrataLio.Xbox.ServiceAccess
                 lastWebRequest.Abort();
                 _lastWebRequest = null;
             }
-            if (_isHackTimerEnbled)
+            if (_isHackTimerEnabled)
             {
                 lock (_timerLock)
                 {
@@ -351,7 +351,7 @@ namespace BrataLio.Xbox.ServiceAccess
                 }
                 else
                 {
-                    if (_isHackTimerEnbled)
+                    if (_isHackTimerEnabled)
                     {
                         lock (_timerLock)
                         {
@@ -409,7 +409,7 @@ namespace BrataLio.Xbox.ServiceAccess
 
 
 
-            if (_isHackTimerEnbled)
+            if (_isHackTimerEnabled)
             {
                 lock (_timerLock)
                 {
@@ -542,7 +542,7 @@ namespace BrataLio.Xbox.ServiceAccess
                     str.Close();
                 }
 
-                if (_isHackTimerEnbled)
+                if (_isHackTimerEnabled)
                 {
                     lock (_timerLock)
                     {

@@ -155,8 +155,8 @@ namespace BrataLio.Merge.Client.Controls
                     _presenter.ContentTemplate = TileGridLayoutTemplate;
                     return;
                 }
-                var customl = LayoutContent as CustomLayoutContent;
-                if (customl != null)
+                var custom = LayoutContent as CustomLayoutContent;
+                if (custom != null)
                 {
                     _presenter.ContentTemplate = CustomLayoutTemplate;
                     return;

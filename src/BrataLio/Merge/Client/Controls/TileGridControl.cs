@@ -16,7 +16,7 @@ namespace BrataLio.Merge.Client.Controls
         public TileGridControl()
         {
             DefaultStyleKey = typeof(TileGridControl);
-            Loaded += TileGroupsControl_Loaded;
+            Loaded += TileGridControl_Loaded;
             IsTabStop = false;
         }
 
@@ -40,7 +40,7 @@ namespace BrataLio.Merge.Client.Controls
         }
         #endregion
 
-        private void TileGroupsControl_Loaded(object sender, RoutedEventArgs e)
+        private void TileGridControl_Loaded(object sender, RoutedEventArgs e)
         {
             Refresh();
         }

@@ -10,10 +10,10 @@ namespace BrataLio.Merge.Client.Data
         /// <summary>
         /// Gives the enum's numeric value, for example 2 gives "2", not its name.
         /// </summary>
-        public static string ValueToString(this ResponseResult R)
+        public static string ValueToString(this ResponseResult result)
         {
             // Explicit cast
-            return ((int)R).ToString();
+            return ((int)result).ToString();
         }
         
     }

@@ -52,19 +52,19 @@ namespace BrataLio.Merge.Client.Service
         /// </summary>
         protected override string GetUrl()
         {
-            var escaped = new StringBuilder();
+            var url = new StringBuilder();
             if (!string.IsNullOrEmpty(Id))
             {
-                escaped.Append(string.Format("{0}{1}", MergeServiceRequests.BaseUrl, string.Format("Api/Item?id={0}", Id ?? string.Empty)));
+                url.Append(string.Format("{0}{1}", MergeServiceRequests.BaseUrl, string.Format("Api/Item?id={0}", Id ?? string.Empty)));
             }
             else if (!string.IsNullOrEmpty(Title))
             {
-                escaped.Append(string.Format("{0}{1}", MergeServiceRequests.BaseUrl, string.Format("Api/Item?title={0}", Uri.EscapeDataString(Title))));
+                url.Append(string.Format("{0}{1}", MergeServiceRequests.BaseUrl, string.Format("Api/Item?title={0}", Uri.EscapeDataString(Title))));
             }
             // With neither Id nor Title the base part is empty, so the result starts with "&".
-            if (Type != null) { escaped.AppendFormat("&type={0}", Type); }
-            if (Region != null) { escaped.AppendFormat("&region={0}", Region); }
-            return escaped.ToString();
+            if (Type != null) { url.AppendFormat("&type={0}", Type); }
+            if (Region != null) { url.AppendFormat("&region={0}", Region); }
+            return url.ToString();
         }
     }
 }

@@ -76,7 +76,7 @@ namespace BrataLio.Merge.Client.Service
         public bool IsExtended { get; set; }
 
         string URLIdentifier = "";
-        string URLCacheKeIdentifier = "";
+        string URLCacheKeyIdentifier = "";
 
         protected override string GetCacheKey()
         {
@@ -92,7 +92,7 @@ namespace BrataLio.Merge.Client.Service
         {
             if (getPossibleCachedValue && !string.IsNullOrEmpty(URLIdentifier))
             {
-                return URLCacheKeIdentifier;
+                return URLCacheKeyIdentifier;
             }
 
             // Every parameter ends with '&', so the query always has a trailing '&'. Only the
@@ -121,7 +121,7 @@ namespace BrataLio.Merge.Client.Service
             URLIdentifier = newRequest.ToString();
 
             // For example "Api/Items?take=5&isAsc=False&" becomes "Api/Items?take5isAscFalse".
-            URLCacheKeIdentifier = URLIdentifier.Replace("=", "").Replace("&", "");
+            URLCacheKeyIdentifier = URLIdentifier.Replace("=", "").Replace("&", "");
 
             return URLIdentifier;
         }

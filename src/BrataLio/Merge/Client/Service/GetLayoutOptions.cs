@@ -55,7 +55,7 @@ namespace BrataLio.Merge.Client.Service
         /// LayoutIds wins over LayoutId when it has entries; for example, ["a","b"] gives "a,b".
         /// With neither set, the ids parameter is empty.
         /// </summary>
-        private string GetLayouts()
+        private string GetLayoutIds()
         {
             if (LayoutIds != null && LayoutIds.Count > 0)
                 return String.Join(",", LayoutIds);
@@ -70,9 +70,9 @@ namespace BrataLio.Merge.Client.Service
             // The region is appended only when it is not null; an empty region still adds
             // "&region=".
             if (Region != null)
-                return MergeServiceRequests.BaseUrl + String.Format("Api/Layouts?ids={0}&region={1}", GetLayouts(), Region);
+                return MergeServiceRequests.BaseUrl + String.Format("Api/Layouts?ids={0}&region={1}", GetLayoutIds(), Region);
 
-            return MergeServiceRequests.BaseUrl + String.Format("Api/Layouts?ids={0}", GetLayouts());
+            return MergeServiceRequests.BaseUrl + String.Format("Api/Layouts?ids={0}", GetLayoutIds());
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace BrataLio.Merge.Client.Service
         /// </summary>
         protected override string GetCacheKey()
         {
-            return "GetLayout" + GetLayouts() + "Region" + (Region ?? String.Empty);
+            return "GetLayout" + GetLayoutIds() + "Region" + (Region ?? String.Empty);
         }
 
     }

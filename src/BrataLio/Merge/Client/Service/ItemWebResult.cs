@@ -46,7 +46,7 @@ namespace BrataLio.Merge.Client.Service
         /// </summary>
         protected override void OnProcessFake(IWebRequest options)
         {
-            ItemResponse myLayoutData = null;
+            ItemResponse itemResponse = null;
 
             GetItemOptions o = (GetItemOptions)options;
 
@@ -56,7 +56,7 @@ namespace BrataLio.Merge.Client.Service
                 // throws and is caught below.
                 using (Stream stream = Application.GetResourceStream(new System.Uri(o.FakeResourcePath, System.UriKind.RelativeOrAbsolute)).Stream)
                 {
-                    myLayoutData = MergeServiceRequests.GetDataContentItemFromStream(stream);
+                    itemResponse = MergeServiceRequests.GetDataContentItemFromStream(stream);
                 }
             }
             catch (System.Exception ex)
@@ -66,7 +66,7 @@ namespace BrataLio.Merge.Client.Service
                 System.Console.WriteLine("Error in fake data " + ex.ToString());
             }
 
-            Item = myLayoutData;
+            Item = itemResponse;
         }
     }
 }

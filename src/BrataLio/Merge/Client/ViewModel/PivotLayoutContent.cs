@@ -48,11 +48,11 @@ namespace BrataLio.Merge.Client.ViewModel
             {
                 pivotContent = new PivotItemContent();
                 pivotContent.Name = pivotItem.Title;
-                bool b;
+                bool isSelected;
                 // TryParse leaves false for null, empty or unparseable text, so a bad IsSelected
                 // never throws here.
-                bool.TryParse(pivotItem.IsSelected, out b);
-                pivotContent.IsSelected = b;
+                bool.TryParse(pivotItem.IsSelected, out isSelected);
+                pivotContent.IsSelected = isSelected;
 
                 if (pivotItem.Layout != null)
                 {
@@ -64,7 +64,7 @@ namespace BrataLio.Merge.Client.ViewModel
                 layoutContent.Pivots.Add(pivotContent);
                 // Text that is not true or false leaves the item unselected. When several items
                 // say true, the last one wins and the earlier one is unselected.
-                if (b)
+                if (isSelected)
                 {
                     if (layoutContent.SelectedIndex >= 0)
                         layoutContent.Pivots[layoutContent.SelectedIndex].IsSelected = false;
