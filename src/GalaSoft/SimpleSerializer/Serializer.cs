@@ -32,11 +32,7 @@ namespace GalaSoft.SimpleSerializer
         public TObject Deserialize<TObject>(string content)
         {
             _customAttribsCache.Clear();
-            Type type = typeof(TObject);
-
-            var result = (TObject)DeserializeWithObject(type, content);
-
-            return result;
+            return (TObject)DeserializeWithObject(typeof(TObject), content);
         }
 
         private TimeSpan _totaljsonParsingTime = TimeSpan.Zero;

@@ -125,7 +125,6 @@ namespace BrataLio.Xbox.ServiceAccess
                         return;
                     }
 
-                    var cacheKey = (string)obj;
                     Delete(container, key);
                 });
         }

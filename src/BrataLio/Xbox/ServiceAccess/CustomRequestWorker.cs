@@ -73,7 +73,7 @@ namespace BrataLio.Xbox.ServiceAccess
             if (!IsCanceled)
             {
                 _result = Activator.CreateInstance<T>();
-                ((CustomResultBase)((object)_result)).StartProcess(_request, OnCompleted);
+                ((CustomResultBase)_result).StartProcess(_request, OnCompleted);
 
             }
             else
@@ -139,7 +139,7 @@ namespace BrataLio.Xbox.ServiceAccess
                 {
                     if (this._isRunning)
                     {
-                        ((CustomResultBase)((object)_result)).StartCancel(_request);
+                        ((CustomResultBase)_result).StartCancel(_request);
 
                     }
                     else

@@ -282,7 +282,7 @@ namespace BrataLio.Xbox.ServiceAccess
                 {
                     Interlocked.Increment(ref _activeRequests);
                     _result = Activator.CreateInstance<T>();
-                    ((WebResultBase)((object)_result)).ProcessFake(_request);
+                    ((WebResultBase)_result).ProcessFake(_request);
                     OnCompleted();
                     return;
                 }
@@ -326,9 +326,9 @@ namespace BrataLio.Xbox.ServiceAccess
                 // client-side timeout.
                 if (_request.Timeout != null)
                 {
-                    // A one-shot timer, since -1 disables repeating. A timeout over about
-                    // 24.8 days overflows the int cast.
-                    _timeoutTimer = new Timer(new TimerCallback(OnTimeoutTick), rq, (int)_request.Timeout.Value.TotalMilliseconds, -1);
+                    // A one-shot timer, since an infinite period disables repeating. A timeout over
+                    // about 24.8 days overflows the int cast.
+                    _timeoutTimer = new Timer(new TimerCallback(OnTimeoutTick), rq, (int)_request.Timeout.Value.TotalMilliseconds, Timeout.Infinite);
                 }
 
                 if (_writer != null)
@@ -361,7 +361,7 @@ namespace BrataLio.Xbox.ServiceAccess
                                 _timer = null;
                             }
 
-                            _timer = new Timer(new TimerCallback(OnTick), null, (int)_hackTimerWait.TotalMilliseconds, -1);
+                            _timer = new Timer(new TimerCallback(OnTick), null, (int)_hackTimerWait.TotalMilliseconds, Timeout.Infinite);
                         }
                     }
                     try
@@ -447,7 +447,7 @@ namespace BrataLio.Xbox.ServiceAccess
                     {
                         if (!IsCanceled)
                         {
-                            ((WebResultBase)((object)_result)).Process(_request, response);
+                            ((WebResultBase)_result).Process(_request, response);
                         }
                         else
                         {
@@ -552,7 +552,7 @@ namespace BrataLio.Xbox.ServiceAccess
                             _timer = null;
                         }
 
-                        _timer = new Timer(new TimerCallback(OnTick), null, (int)_hackTimerWait.TotalMilliseconds, -1);
+                        _timer = new Timer(new TimerCallback(OnTick), null, (int)_hackTimerWait.TotalMilliseconds, Timeout.Infinite);
                     }
                 }
                 rq.BeginGetResponse(OnGotResponse, rq);
@@ -661,7 +661,7 @@ namespace BrataLio.Xbox.ServiceAccess
             {
                 if (_resultCallback != null)
                 {
-                    _resultCallback((IRequestBase)_request, (T)((object)_result));
+                    _resultCallback(_request, (T)_result);
                     _resultCallback = null;
                     _result = null;
                     _request = null;

@@ -15,7 +15,7 @@ namespace BrataLio.Merge.Client.Internal
             var result = elementToFindFrom.FindName(controlName) as Control;
             if (result == null) return null;
 
-            return ((Control)result);
+            return result;
         }
     }
 
@@ -86,8 +86,7 @@ namespace BrataLio.Merge.Client.Internal
                 if(parent == ancestor)
                     break;
                 // A parent that is not a UIElement ends the walk, and the result is then false.
-                UIElement nextParent = VisualTreeHelper.GetParent(parent) as UIElement;
-                parent = nextParent;
+                parent = VisualTreeHelper.GetParent(parent) as UIElement;
             }
 
             return (isVisible && parent == ancestor);

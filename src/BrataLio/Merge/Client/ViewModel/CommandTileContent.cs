@@ -27,9 +27,9 @@ namespace BrataLio.Merge.Client.ViewModel
                             {
                                 throw new InvalidOperationException("LayoutFactory.OnTileCommand is not set!");
                             }
-                            // The cast resolves to the ItemData property from TileItemLayoutBase,
-                            // not the layout item.
-                            LayoutFactory.OnTileCommand(Action, (ItemData)Data);
+                            // Data is the ItemData property from TileItemLayoutBase, not the layout
+                            // item.
+                            LayoutFactory.OnTileCommand(Action, Data);
                         });
                 return _actionCommand;
             }

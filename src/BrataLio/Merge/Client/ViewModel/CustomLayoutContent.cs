@@ -12,12 +12,11 @@ namespace BrataLio.Merge.Client.ViewModel
     {
         public static LayoutContentBase FromLayoutData(CustomLayout customLayout)
         {
-            CustomLayoutContent layout = new CustomLayoutContent
+            return new CustomLayoutContent
             {
                 Context = customLayout.Context,
                 DataItem = customLayout.Item
             };
-            return layout;
         }
 
         /// <summary>

@@ -26,8 +26,7 @@ namespace BrataLio.Merge.Client.ViewModel
 
         public static LayoutContentBase CreateLayoutContentFromLayoutResponse(LayoutItem layoutItem)
         {
-            var results = FromLayoutDataItem(layoutItem);
-            return results;
+            return FromLayoutDataItem(layoutItem);
         }
 
 

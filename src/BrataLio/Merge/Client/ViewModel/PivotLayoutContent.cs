@@ -56,10 +56,7 @@ namespace BrataLio.Merge.Client.ViewModel
 
                 if (pivotItem.Layout != null)
                 {
-                    if (pivotItem.Layout != null)
-                    {
-                        pivotContent.LayoutContent = LayoutFactory.FromLayoutDataItem(pivotItem.Layout);
-                    }
+                    pivotContent.LayoutContent = LayoutFactory.FromLayoutDataItem(pivotItem.Layout);
                 }
                 layoutContent.Pivots.Add(pivotContent);
                 // Text that is not true or false leaves the item unselected. When several items

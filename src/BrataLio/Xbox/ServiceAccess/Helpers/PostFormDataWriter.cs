@@ -40,7 +40,7 @@ namespace BrataLio.Xbox.ServiceAccess.Helpers
             do
             {
                 // Copies the file in 32768-byte chunks until Read returns 0.
-                readLength = fileStream.Read(fileBuffer, 0, 32768);
+                readLength = fileStream.Read(fileBuffer, 0, fileBuffer.Length);
                 if (readLength > 0)
                 {
                     _stream.Write(fileBuffer, 0, readLength);
