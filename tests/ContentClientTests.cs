@@ -54,7 +54,7 @@ namespace Backend.Tests
     public class ContentClientTests
     {
         [Fact]
-        public void M1_LayoutsBecomeTheirViewModels()
+        public void LayoutsBecomeTheirViewModels()
         {
             Content.Start();
             var layouts = Content.Layouts("home", "about");
@@ -94,7 +94,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void M2_ItemsAnswerExactlyTheOptions()
+        public void ItemsAnswerExactlyTheOptions()
         {
             var server = Content.Start();
             var options = new GetItemsOptions
@@ -114,7 +114,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void M3_OneItemByIdOrTitle_AndAMissingOneIsAnError()
+        public void OneItemByIdOrTitle_AndAMissingOneIsAnError()
         {
             Content.Start();
             var byId = new Waiter<ItemWebResult>();
@@ -131,7 +131,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void M4_BundledSampleDataIsReadWithoutTheNetwork()
+        public void BundledSampleDataIsReadWithoutTheNetwork()
         {
             Content.Start();
             MergeServiceRequests.Initialize("http://127.0.0.1:" + App.FreePort() + "/");
@@ -148,7 +148,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void M5_LongListLoadsWithItsDefaultsAndReloadsWithAChosenOption()
+        public void LongListLoadsWithItsDefaultsAndReloadsWithAChosenOption()
         {
             var server = Content.Start();
             var list = (LongListLayoutContent)Content.Layouts("all")[0];
@@ -179,7 +179,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void M6_TileActionsReachTheirHooks_AndFactoryHooksAreUsed()
+        public void TileActionsReachTheirHooks_AndFactoryHooksAreUsed()
         {
             Content.Start();
             LayoutFactory.CreateCommandTile = item => new CommandTileContent { Action = "custom " + item.CommandAction, Data = item.ItemData };
@@ -217,7 +217,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void M7_BackgroundFollowsTheScreenShape_AndAWidescreenChangeRefreshesIt()
+        public void BackgroundFollowsTheScreenShape_AndAWidescreenChangeRefreshesIt()
         {
             var screen = Application.Current.Host.Content;
             var normal = new Uri("http://example.com/4x3.jpg");
@@ -246,7 +246,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void M8_ASecondIdenticalRequestIsAnsweredFromTheCache()
+        public void ASecondIdenticalRequestIsAnsweredFromTheCache()
         {
             var server = Content.Start();
             string region = Guid.NewGuid().ToString("N");

@@ -10,7 +10,7 @@ namespace Backend.Tests
     public class LocalizationTests
     {
         [Fact]
-        public void R1_StringsAndFormatsComeFromTheConsoleStringTable()
+        public void StringsAndFormatsComeFromTheConsoleStringTable()
         {
             Assert.Equal("{0:#,0}", Localization.GetString("FormatIntegerPattern"));
             Assert.Equal("HomeHelp resource key not found", Localization.GetString(KeyConstants.HomeHelp));
@@ -26,7 +26,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void R2_KeyPutsTheTextOnTheElement_AndAnUnhandledTypeThrows()
+        public void KeyPutsTheTextOnTheElement_AndAnUnhandledTypeThrows()
         {
             var text = new TextBlock();
             Localization.SetKey(text, "FormatDecimalPattern");
@@ -41,7 +41,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void R3_TheDefaultConsoleIsASupportedUsCulture()
+        public void TheDefaultConsoleIsASupportedUsCulture()
         {
             Assert.True(Localization.IsCultureSupported);
             Assert.True(Localization.IsLocaleUs);

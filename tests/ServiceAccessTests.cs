@@ -115,7 +115,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S1_XmlResponseIsParsedAndCalledBackOnTheDispatcher()
+        public void XmlResponseIsParsedAndCalledBackOnTheDispatcher()
         {
             var waiter = new Waiter<WebXmlResult<Thing>>();
             DataProvider.RequestXmlResponse<Thing>(new Get("xml"), waiter.Set);
@@ -128,7 +128,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S2_JsonResponseBecomesItem()
+        public void JsonResponseBecomesItem()
         {
             var waiter = new Waiter<WebJsonResult<Doc>>();
             DataProvider.RequestJsonResponse<Doc>(new Get("json"), waiter.Set);
@@ -179,7 +179,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S3_BodiesArePostedWithTheirContentType()
+        public void BodiesArePostedWithTheirContentType()
         {
             var form = Request<StringWebResult>(new Post
             {
@@ -205,7 +205,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S4_AFailingStatusIsRetriedThenReported()
+        public void AFailingStatusIsRetriedThenReported()
         {
             var result = Request<StringWebResult>(new Get("fail/s4") { AutoRetryCount = 2 });
 
@@ -217,7 +217,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S5_ASlowRequestEndsWithTheTimeoutError()
+        public void ASlowRequestEndsWithTheTimeoutError()
         {
             var result = Request<StringWebResult>(new Get("slow/s5") { Timeout = TimeSpan.FromMilliseconds(300), AutoRetryCount = 0 });
 
@@ -231,7 +231,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S5_AnAutomaticRetryAfterATimeoutReportsItsOwnAnswer()
+        public void AnAutomaticRetryAfterATimeoutReportsItsOwnAnswer()
         {
             var result = Request<StringWebResult>(new Get("slowonce/s5") { Timeout = TimeSpan.FromMilliseconds(2000), AutoRetryCount = 1 });
 
@@ -241,7 +241,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S6_ACancelledRequestReportsIsCanceled()
+        public void ACancelledRequestReportsIsCanceled()
         {
             var waiter = new Waiter<StringWebResult>();
             var item = DataProvider.RequestWeb<StringWebResult>(new Get("slow/s6"), waiter.Set);
@@ -253,7 +253,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S7_RetryPromptRetriesAndCancelHandsOnTheFailure()
+        public void RetryPromptRetriesAndCancelHandsOnTheFailure()
         {
             var added = new ManualResetEventSlim();
             EventHandler onAdded = (s, e) => added.Set();
@@ -284,7 +284,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S8_TheCacheAnswersUntilExpiredDeletedOrCleared()
+        public void TheCacheAnswersUntilExpiredDeletedOrCleared()
         {
             const string path = "xml/s8";
             CacheManager.IsEnabled = true;
@@ -317,7 +317,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S9_ABatchCallsBackOnceWithEveryResult_AndReportsAFailure()
+        public void ABatchCallsBackOnceWithEveryResult_AndReportsAFailure()
         {
             var batch = new MultipleWebRequestOptions();
             batch.Requests.Add(new MultipleRequestItem<StringWebResult>(new Get("text/s9")));
@@ -344,7 +344,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S10_BinaryTextRelayAndEmptyResults()
+        public void BinaryTextRelayAndEmptyResults()
         {
             CacheManager.IsEnabled = true;
             try
@@ -367,7 +367,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S11_ACustomProviderProcessesCompletesAndCancelsOnce()
+        public void ACustomProviderProcessesCompletesAndCancelsOnce()
         {
             var provider = new ProbeProvider();
             var completions = new List<object>();
@@ -390,7 +390,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S13_QueryHelpersEscapeAndAppend()
+        public void QueryHelpersEscapeAndAppend()
         {
             var query = new QueryBuilder();
             query.Add("q", "a b&c");
@@ -401,7 +401,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S13_AuthHeaderOfATokenAndOfNone()
+        public void AuthHeaderOfATokenAndOfNone()
         {
             Assert.Equal("XBL2.0 x=token-text", new XAuthToken(Encoding.UTF8.GetBytes("token-text")).GetAuthHeaderValue());
             Assert.Null(((XAuthToken)null).GetAuthHeaderValue());
@@ -409,7 +409,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S13_WaitToCallbackCallsBackOnTheDispatcherAfterTheWait()
+        public void WaitToCallbackCallsBackOnTheDispatcherAfterTheWait()
         {
             var done = new ManualResetEventSlim();
             int thread = 0;
@@ -421,7 +421,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S13_LoggerHelperPassesMessagesToCurrent()
+        public void LoggerHelperPassesMessagesToCurrent()
         {
             var recorder = new Recorder();
             LoggerHelper.Current = recorder;
@@ -462,7 +462,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void S12_AnalyticsSendsOneHitWithItsFields()
+        public void AnalyticsSendsOneHitWithItsFields()
         {
             string hit = Notify();
             foreach (var part in new[] { "utmac=UA-7", "utme=5(tile*open*)()", "utmul=en", "utmp=/home", "utmdt=Home page", "utmhn=console.app", "utmsr=1280x720" })
