@@ -12,10 +12,7 @@ namespace BrataLio.Merge.Client.Internal
     {
         public static Control FindName(this FrameworkElement elementToFindFrom, string controlName)
         {
-            var result = elementToFindFrom.FindName(controlName) as Control;
-            if (result == null) return null;
-
-            return result;
+            return elementToFindFrom.FindName(controlName) as Control;
         }
     }
 
